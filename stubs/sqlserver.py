@@ -5,7 +5,7 @@ from datetime import datetime
 db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None)
 db.execute("attach ':memory:' as tempdb")
 db.create_function('GETDATE', 0, lambda: str(datetime.now())[:19])
-db.create_function('HOURS', 2, lambda a, b: int((datetime.fromisoformat(b) - datetime.fromisoformat(a)).total_seconds() // 3600))
+db.create_function('HOURS', 2, lambda a, b: a and int((datetime.fromisoformat(b) - datetime.fromisoformat(a)).total_seconds() // 3600))
 lock, procs = threading.Lock(), {}
 RULES = [(r"IF EXISTS\s*\(.*?'\)\)\s*drop table\s+(\[?\w+\]?(?:\.+\[?\w+\]?)*)", r'drop table if exists \1;'), (r'\.\.', '.'),
          (r'CONVERT\((\w+(?:\(\d+\))?),\s*([^()]+)\)', r'CAST(\2 AS \1)'), (r'DATEDIFF\(hour,', 'HOURS('),
