@@ -7,6 +7,7 @@ db.execute("attach ':memory:' as tempdb")
 db.create_function('GETDATE', 0, lambda: str(datetime.now())[:19])
 db.create_function('HOURS', 2, lambda a, b: a and int((datetime.fromisoformat(b) - datetime.fromisoformat(a)).total_seconds() // 3600))
 lock, procs = threading.Lock(), {}
+COLLATION = b'\x09\x04\xd0\0\x34'
 RULES = [(r"IF EXISTS\s*\(.*?'\)\)\s*drop table\s+(\[?\w+\]?(?:\.+\[?\w+\]?)*)", r'drop table if exists \1;'), (r'\.\.', '.'),
          (r'CONVERT\((\w+(?:\(\d+\))?),\s*([^()]+)\)', r'CAST(\2 AS \1)'), (r'DATEDIFF\(hour,', 'HOURS('),
          (r'select ([^;]*?)\s+into\s+(\S+)\s+from', r'create table \2 as select \1 from')]
@@ -42,7 +43,7 @@ def reply(t, d):
         return b'\1\0\6\0\1\xff\2'
     if t == 0x10:
         ack = b'\1\x74\0\0\4' + text('sqlserver.py') + bytes(4)
-        return b'\xe3\x08\0\7\5\x09\x04\xd0\0\x34\0\xad' + struct.pack('<H', len(ack)) + ack + done()
+        return b'\xe3\x08\0\7\5' + COLLATION + b'\0\xad' + struct.pack('<H', len(ack)) + ack + done()
     d = d[struct.unpack_from('<I', d)[0]:]
     tail, out = b'', b''
     try:
@@ -61,7 +62,7 @@ def reply(t, d):
             cols, rows = run(body)
             tail = struct.pack('<Bi', 0x79, status)
         if cols:
-            out = b'\x81' + struct.pack('<H', len(cols)) + b''.join(b'\0\0\0\0\1\0\xe7\x40\x1f\x09\x04\xd0\0\x34' + text(c) for c in cols)
+            out = b'\x81' + struct.pack('<H', len(cols)) + b''.join(b'\0\0\0\0\1\0\xe7\x40\x1f' + COLLATION + text(c) for c in cols)
             out += b''.join(b'\xd1' + b''.join(b'\xff\xff' if v is None else text(str(v), 'H', 1) for v in r) for r in rows)
         return out + tail + done(0x10 if cols else 0, len(rows))
     except Exception as e:
