@@ -43,12 +43,6 @@ namespace U8Login
     public class clsLogin
     {
         public string UfDbName, userToken;
-
-        public clsLogin(string accountId, string year)
-        {
-            UfDbName = accountId;
-            userToken = accountId + "|" + year;
-        }
     }
 }
 

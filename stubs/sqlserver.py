@@ -42,7 +42,7 @@ def reply(t, d):
     if t == 0x12:
         return b'\1\0\6\0\1\xff\2'
     if t == 0x10:
-        ack = b'\1\x74\0\0\4' + text('sqlserver.py') + bytes(4)
+        ack = b'\1\x74\0\0\4' + text('') + bytes(4)
         return b'\xe3\x08\0\7\5' + COLLATION + b'\0\xad' + struct.pack('<H', len(ack)) + ack + done()
     d = d[struct.unpack_from('<I', d)[0]:]
     tail, out = b'', b''
@@ -87,4 +87,4 @@ for f in sys.argv[1:]:
 server = socket.create_server(('127.0.0.1', 1433))
 print('ready', flush=True)
 while True:
-    threading.Thread(target=serve, args=(server.accept()[0],), daemon=True).start()
+    threading.Thread(target=serve, args=(server.accept()[0],)).start()
