@@ -93,9 +93,9 @@ namespace WorkFlowSurveillant
                         }
                         Utility.OutputDebugString("get activities end");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string r = ex.Message;
+                        throw;
                     }
                 }
                 Utility.OutputDebugString("filter finished");
@@ -120,9 +120,9 @@ namespace WorkFlowSurveillant
                     {
                         query2.ExecuteNonQuery();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string r = ex.Message;
+                        throw;
                     }                    
                 }
                 conn.Close();
@@ -144,7 +144,7 @@ namespace WorkFlowSurveillant
                 int value = (int)returnValue.Value;
                 if (value != 0)
                 {
-                    Utility.OutputDebugString(string.Format("存储过程返回错误，错误代码为{0}", value.ToString()));
+                    throw new Exception(string.Format("存储过程返回错误，错误代码为{0}", value.ToString()));
                 }
 
                 #endregion
@@ -154,6 +154,7 @@ namespace WorkFlowSurveillant
                 conn.Close();
                 conn2.Close();
                 Utility.OutputDebugString(ex.Message + "\n" + ex.StackTrace);
+                throw;
             }
             finally
             {

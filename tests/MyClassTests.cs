@@ -66,6 +66,9 @@ namespace WorkFlowSurveillant.Tests
             e = new FilterArgs { Login = login };
             new MyClass().GetSql(e);
             Assert.Equal(3, SqlServer.Query(e.DataSource.SQL).Length);
+            SqlServer.Query("alter table wf_activeflow rename to f");
+            Assert.Throws<SqlException>(() => new MyClass().GetSql(e));
+            SqlServer.Query("alter table f rename to wf_activeflow");
         }
     }
 }
