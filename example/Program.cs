@@ -11,7 +11,7 @@ namespace WorkFlowSurveillant.Example
     {
         static void Main(string[] args)
         {
-            FilterArgs e = new FilterArgs { Login = new clsLogin { UfDbName = args[0], userToken = args[0] + "|" + args[1] }, DataSource = { FilterString = args.Length > 2 ? args[2] : null } };
+            FilterArgs e = new FilterArgs { Login = new clsLogin { userToken = args[0] + "|" + args[1] }, DataSource = { FilterString = args.Length > 2 ? args[2] : null } };
             ((IGetSql)new MyClass()).GetSql(e);
             Console.WriteLine(e.DataSource.SQL);
 

@@ -45,7 +45,6 @@ namespace WorkFlowSurveillant
             #region
             _login = args.Login as clsLogin;
 
-            string AccountID = _login.UfDbName;
             WorkFlowEngine temp = new WorkFlowEngine();
 
             CalledContext t = new CalledContext();

@@ -42,7 +42,7 @@ namespace U8Login
 {
     public class clsLogin
     {
-        public string UfDbName, userToken;
+        public string userToken;
     }
 }
 

@@ -46,7 +46,7 @@ namespace WorkFlowSurveillant.Tests
 
     public class MyClassTests : IClassFixture<SqlServer>
     {
-        clsLogin login = new clsLogin { UfDbName = "001", userToken = "001|2026" };
+        clsLogin login = new clsLogin { userToken = "001|2026" };
 
         [Fact]
         public void GetActivityNameCollectsTheTaskNamesOfTheAccount()
