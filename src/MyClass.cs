@@ -45,11 +45,11 @@ namespace WorkFlowSurveillant
             #region
             _login = args.Login as clsLogin;
 
-            WorkFlowEngine temp = new WorkFlowEngine();
+            WorkFlowEngine engine = new WorkFlowEngine();
 
-            CalledContext t = new CalledContext();
-            t.token = _login.userToken;
-            AuditContext context = UFIDA.U8.Audit.BusinessService.Utility.BuildContext(t);
+            CalledContext calledContext = new CalledContext();
+            calledContext.token = _login.userToken;
+            AuditContext context = UFIDA.U8.Audit.BusinessService.Utility.BuildContext(calledContext);
             accountId = context.AccountId;
             year = context.Year.ToString();
             DACConfigure.SetConnString(Utility.BuildSqlConnectionString(context.WFConnectionString));
@@ -81,7 +81,7 @@ namespace WorkFlowSurveillant
                     try
                     {
                         Utility.OutputDebugString("start to get activities");
-                        Hashtable tempActivityInfos = temp.GetManualTaskNames(dr[0].ToString(), ref dea);
+                        Hashtable tempActivityInfos = engine.GetManualTaskNames(dr[0].ToString(), ref dea);
                         //将两个结果筛选合并
                         foreach (DictionaryEntry deaTemp in tempActivityInfos)
                         {
