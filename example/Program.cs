@@ -12,7 +12,7 @@ namespace WorkFlowSurveillant.Example
         static void Main(string[] args)
         {
             FilterArgs e = new FilterArgs { Login = new clsLogin { userToken = args[0] + "|" + args[1] }, DataSource = { FilterString = args.Length > 2 ? args[2] : null } };
-            ((IGetSql)new MyClass()).GetSql(e);
+            new MyClass().GetSql(e);
             Console.WriteLine(e.DataSource.SQL);
 
             DataTable table = new DataTable();

@@ -59,7 +59,7 @@ namespace WorkFlowSurveillant.Tests
         public void GetSqlGivesTheReportWithTheFilter()
         {
             FilterArgs e = new FilterArgs { Login = login, DataSource = { FilterString = "TaskName <> 'Review'" } };
-            ((IGetSql)new MyClass()).GetSql(e);
+            new MyClass().GetSql(e);
             Assert.Equal(CustomDataSourceTypeEnum.SQL, e.DataSource.Type);
             Assert.Equal(new[] { "Approve Submit 10 8 2 1", "Confirm Approve 1 8 -7 0" }, SqlServer.Query(e.DataSource.SQL + " order by TaskName").Select(r => string.Join(" ", r[7], r[10], r[14], r[15], r[16], r[18])));
 
